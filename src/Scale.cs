@@ -266,10 +266,12 @@ namespace System.Windows.Controls
 
         private static void OnTypefaceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            Scale.OnPropertyChanged(d, e);
         }
 
         private static void OnFontSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            Scale.OnPropertyChanged(d, e);
         }
 
         private static void OnRadiusChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
