@@ -454,10 +454,10 @@ namespace System.Windows.Controls
         private static void OnMaxValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var gauge = (AnalogGauge) d;
-            // Re-coerces MinValue against the new maximum so the pair stays ordered. Value itself
-            // is not re-coerced here, so a lowered maximum can leave Value above it until Value
-            // changes.
+            // Re-coerces MinValue against the new maximum so the pair stays ordered, and Value
+            // against the new bounds, so that it is clamped again from the value that was set.
             gauge.CoerceValue(MinValueProperty);
+            gauge.CoerceValue(ValueProperty);
             UpdateNeedleEnd(gauge);
             gauge.Scale.UpdateLabels(gauge.Center, gauge.StartAngle, gauge.Sweep, gauge.MinValue, gauge.MaxValue);
         }
@@ -479,6 +479,7 @@ namespace System.Windows.Controls
             var gauge = (AnalogGauge) d;
             // Mirror of OnMaxValueChanged: the new minimum makes MaxValue re-check its bound.
             gauge.CoerceValue(MaxValueProperty);
+            gauge.CoerceValue(ValueProperty);
             UpdateNeedleEnd(gauge);
             gauge.Scale.UpdateLabels(gauge.Center, gauge.StartAngle, gauge.Sweep, gauge.MinValue, gauge.MaxValue);
         }

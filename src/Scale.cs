@@ -431,8 +431,8 @@ namespace System.Windows.Controls
             if (MajorTick > max)
                 MajorTick = max;
 
-            // Uses the same offsets as the major ticks. The label text is the offset from min, not
-            // min + offset.
+            // Uses the same offsets as the major ticks. The label text is min + offset, the value
+            // that the tick stands for.
             Labels.Clear();
 
             for (int offset = MajorTick; offset < max - min; offset += MajorTick)
@@ -443,7 +443,7 @@ namespace System.Windows.Controls
 
                 // Generate the location to draw the label.
                 FormattedText text = new FormattedText(
-                    offset.ToString(),
+                    (min + offset).ToString(),
                     System.Globalization.CultureInfo.CurrentCulture,
                     FlowDirection.LeftToRight,
                     new Typeface(Typeface),
@@ -462,7 +462,7 @@ namespace System.Windows.Controls
                 ScaleLabel label = new ScaleLabel()
                 {
                     Location = point,
-                    Text = offset.ToString(),
+                    Text = (min + offset).ToString(),
                     Stroke = Stroke
                 };
 
