@@ -176,9 +176,10 @@ namespace System.Windows.Controls
             // UpdateScale. For that reason Scale is assigned first, as those callbacks dereference
             // gauge.Scale.
             InitializeComponent();
-            // Setting DataContext to this lets the XAML bind to the gauge's own properties,
-            // including the private layout ones.
-            DataContext = this;
+            // Setting the content's DataContext to this lets the XAML bind to the gauge's own
+            // properties, including the private layout ones, while the gauge keeps the DataContext
+            // it inherits, so that bindings set on it resolve against the consumer's data.
+            ((FrameworkElement) Content).DataContext = this;
 
             Scale = new Scale()
             {
@@ -575,9 +576,10 @@ namespace System.Windows.Controls
 
         private void UserControlLoaded(object sender, RoutedEventArgs e)
         {
-            // Width is only reliable once the control is loaded, so Radius is recomputed here.
-            // That triggers a full arc, scale, needle and range refresh through
-            // RadiusChangedCallback.
+            // Width and Height are only reliable once the control is loaded, so Center and Radius
+            // are recomputed here. That triggers a full arc, scale, needle and range refresh
+            // through CenterChangedCallback and RadiusChangedCallback.
+            Center = new Point(Width/2, Height/2);
             Radius = (int) Width/2;
             InvalidateVisual();
         }
@@ -597,8 +599,10 @@ namespace System.Windows.Controls
             // Builds path markup text of the form "M x,y A w,h 0 large 1 x,y". IsLargeArc must
             // already be current, and it is set by SweepChangedCallback before this runs. The
             // final 1 selects the clockwise sweep direction, matching the decreasing angle from
-            // start to end.
-            gauge.ScaleData = string.Format("M {0} A {1} 0 {2} 1 {3}", gauge.ScaleBegin, gauge.ScaleBackgroundSize,
+            // start to end. The numbers are written in the invariant culture, which the geometry
+            // parser reads whatever the current culture is.
+            gauge.ScaleData = string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                                            "M {0} A {1} 0 {2} 1 {3}", gauge.ScaleBegin, gauge.ScaleBackgroundSize,
                                             gauge.IsLargeArc,
                                             gauge.ScaleEnd);
 
@@ -650,16 +654,16 @@ namespace System.Windows.Controls
 
         private void RangeDefinitionsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only Add and Remove move handlers. Replace and Reset are passed to UpdateRanges
-            // without attaching or detaching the item handlers.
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            // New items (Add, Replace, Move) get the handler and old items lose it. Reset gives no
+            // old items, so the handlers of cleared definitions stay attached.
+            if (e.NewItems != null)
             {
                 foreach (var item in e.NewItems)
                 {
                     ((RangeDefinition)item).PropertyChanged += DefPropertyChanged;
                 }
             }
-            if (e.Action == NotifyCollectionChangedAction.Remove)
+            if (e.OldItems != null)
             {
                 foreach (var item in e.OldItems)
                 {

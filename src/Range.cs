@@ -60,10 +60,12 @@ namespace System.Windows.Controls
         public string Commands
         {
             // Rebuilt on every read from Start, Size, the large-arc flag and End, so it always
-            // reflects the current points. The sweep flag is always 1.
+            // reflects the current points. The sweep flag is always 1. The numbers are written in
+            // the invariant culture, which the geometry parser reads.
             get 
             {
-                _commands = string.Format("M {0} A {1} 0 {2} 1 {3}",
+                _commands = string.Format(System.Globalization.CultureInfo.InvariantCulture,
+                    "M {0} A {1} 0 {2} 1 {3}",
                     Start,
                     Size,
                     _isLargeArc ? "1" : "0",

@@ -364,8 +364,9 @@ namespace System.Windows.Controls
                 return;
 
             // Writing MajorTick runs OnMajorTickChanged, which may also lower MinorTick and raises
-            // notifications.
-            if (MajorTick > max)
+            // notifications. Only a positive max caps the step: a negative one would make both
+            // steps negative, and the loops below would never end.
+            if (max > 0 && MajorTick > max)
                 MajorTick = max;
 
             // MajorTick and MinorTick must be positive or the loops below never advance. Offsets
@@ -428,7 +429,7 @@ namespace System.Windows.Controls
             if (min > max)
                 return;
 
-            if (MajorTick > max)
+            if (max > 0 && MajorTick > max)
                 MajorTick = max;
 
             // Uses the same offsets as the major ticks. The label text is min + offset, the value
