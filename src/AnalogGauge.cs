@@ -31,7 +31,7 @@ namespace System.Windows.Controls
     ///</summary>
     public partial class AnalogGauge : UserControl
     {
-        #region Private Attached Properties
+        #region Private dependency properties
 
         private static readonly DependencyProperty NeedleEndPointProperty = DependencyProperty.Register(
             "NeedleEndPoint", typeof(Point), typeof(AnalogGauge), null);
@@ -48,11 +48,7 @@ namespace System.Windows.Controls
             "ScaleBeginOuter", typeof(Point), typeof(AnalogGauge),
             null);
 
-        /// <summary>
-        /// This is registered under the name "ScaleEnd", which matches the ScaleEnd wrapper, while
-        /// the field name differs.
-        /// </summary>
-        private static readonly DependencyProperty EndProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty ScaleEndProperty = DependencyProperty.Register(
             "ScaleEnd", typeof(Point), typeof(AnalogGauge), null);
         
          private static readonly DependencyProperty ScaleEndOuterProperty = DependencyProperty.Register(
@@ -99,18 +95,17 @@ namespace System.Windows.Controls
             "ScaleBackground", typeof (Brush), typeof (AnalogGauge), null);
 
         /// <summary>
-        /// This is registered as "BezelThickness" to match the public wrapper. Changes rebuild the
-        /// arc because they alter ScaleBackgroundThickness.
+        /// Changes rebuild the arc because they alter ScaleBackgroundThickness.
         /// </summary>
-        private static readonly DependencyProperty GaugeThicknessProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty BezelThicknessProperty = DependencyProperty.Register(
             "BezelThickness", typeof (int), typeof (AnalogGauge),
-            new PropertyMetadata(GaugeBorderChangedCallback));
+            new PropertyMetadata(BezelThicknessChangedCallback));
 
         private static readonly DependencyProperty BaseBackgroundProperty = DependencyProperty.Register(
             "BaseBackground", typeof (Brush), typeof (AnalogGauge),
             null);
 
-        private static readonly DependencyProperty GaugeBackgroundProperty = DependencyProperty.Register(
+        private static readonly DependencyProperty BezelBackgroundProperty = DependencyProperty.Register(
             "BezelBackground", typeof (Brush), typeof (AnalogGauge),
             null);
 
@@ -250,8 +245,8 @@ namespace System.Windows.Controls
 
         public int BezelThickness
         {
-            get { return (int) GetValue(GaugeThicknessProperty); }
-            set { SetValue(GaugeThicknessProperty, value); }
+            get { return (int) GetValue(BezelThicknessProperty); }
+            set { SetValue(BezelThicknessProperty, value); }
         }
 
         public Brush BaseBackground
@@ -262,8 +257,8 @@ namespace System.Windows.Controls
 
         public Brush BezelBackground
         {
-            get { return (Brush) GetValue(GaugeBackgroundProperty); }
-            set { SetValue(GaugeBackgroundProperty, value); }
+            get { return (Brush) GetValue(BezelBackgroundProperty); }
+            set { SetValue(BezelBackgroundProperty, value); }
         }
 
         public int BezelCornerRadius
@@ -362,8 +357,8 @@ namespace System.Windows.Controls
 
         private Point ScaleEnd
         {
-            get { return (Point) GetValue(EndProperty); }
-            set { SetValue(EndProperty, value); }
+            get { return (Point) GetValue(ScaleEndProperty); }
+            set { SetValue(ScaleEndProperty, value); }
         }
 
         private Point ScaleEndOuter
@@ -500,7 +495,7 @@ namespace System.Windows.Controls
 
         #region Private static functions
 
-        private static void GaugeBorderChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        private static void BezelThicknessChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var gauge = (AnalogGauge) d;
             UpdateArcPoints(gauge);
