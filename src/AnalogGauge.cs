@@ -563,10 +563,9 @@ namespace System.Windows.Controls
         private static Point GetCoordinate(Point center, int radius, double angle)
         {
             double angleInRad = Math.PI*angle/180;
-            var point = new Point(
+            return new Point(
                 center.X + radius*(float) Math.Cos(angleInRad),
                 center.Y - radius*(float) Math.Sin(angleInRad));
-            return point;
         }
 
         private void UserControlLoaded(object sender, RoutedEventArgs e)

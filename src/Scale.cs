@@ -379,7 +379,7 @@ namespace System.Windows.Controls
             for (int offset = MajorTick; offset < max - min; offset += MajorTick)
             {
                 // Calculate the current angle
-                double angle = (double)startAngle - ((double)sweep * ((double)offset / (double)(max - min)));
+                double angle = startAngle - (sweep * ((double)offset / (max - min)));
 
                 // The tick runs from the rim inward by MajorTickSize.
                 ScaleTick tick = new ScaleTick()
@@ -397,7 +397,7 @@ namespace System.Windows.Controls
             for (int offset = MinorTick; offset < max - min; offset += MinorTick)
             {
                 // Calculate the current angle
-                double angle = (double)startAngle - ((double)sweep * ((double)offset / (double)(max - min)));
+                double angle = startAngle - (sweep * ((double)offset / (max - min)));
 
                 // Half the length and half the thickness of a major tick, using integer division,
                 // so a thickness of 1 becomes 0.
